@@ -1,0 +1,8 @@
+namespace KgAndPoint.Models
+{
+    public class PointExchange
+    {
+        public ExStatusMsg StatusMsgObj { get; set; }
+        public UserInfoReturn UserInfo { get; set; }
+    }
+}
