@@ -27,6 +27,18 @@ namespace KgAndPoint.Controllers
         [HttpGet]
         public async Task<ActionResult<IEnumerable<PointDetailHistory>>> GetPointDetailHistories()
         {
+            if (Request.Headers.ContainsKey(HEADER_KEY))
+            {
+                string tokenNo = Request.Headers.FirstOrDefault(x => x.Key == HEADER_KEY).Value.FirstOrDefault();
+
+                if (!_context.UserInfoes.Any(w => w.TokenNo == tokenNo))
+                    return BadRequest();
+            }
+            else
+            {
+                return BadRequest();
+            }
+
             List<PointDetailHistory> pntDetailList = await _context.PointDetailHistories.ToListAsync();
             
             return pntDetailList;

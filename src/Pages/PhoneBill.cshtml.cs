@@ -60,6 +60,11 @@ namespace KgAndPoint.Pages
 
         public async Task<IActionResult> OnPostDeleteAllAsync()
         {
+            if (!User.Identity.IsAuthenticated)
+            {
+                return RedirectToPage("/Index");
+            }
+
             List<PhoneBill> phoneBillQuery = await _context.PhoneBills
                                                            .Where(w => w.ExpirationDate < DateTime.Now)
                                                            .AsNoTracking()
@@ -76,6 +81,11 @@ namespace KgAndPoint.Pages
 
         public async Task<IActionResult> OnPostDeleteAsync(int id)
         {
+            if (!User.Identity.IsAuthenticated)
+            {
+                return RedirectToPage("/Index");
+            }
+
             PhoneBill phonBill = await _context.PhoneBills.FindAsync(id);
 
             if (phonBill != null)

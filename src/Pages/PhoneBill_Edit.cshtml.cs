@@ -41,6 +41,11 @@ namespace KgAndPoint.Pages
 
         public async Task<IActionResult> OnPostAsync()
         {
+            if (!User.Identity.IsAuthenticated)
+            {
+                return RedirectToPage("/Index");
+            }
+
             PhoneBill checkPhoneBill = new PhoneBill();
 
             if (!ModelState.IsValid)

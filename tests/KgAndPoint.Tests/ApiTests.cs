@@ -29,7 +29,7 @@ namespace KgAndPoint.Tests
                 new PointDetailHistory { PhoneNumber = TestApp.Phone, Point = 5 },
                 new PointDetailHistory { PhoneNumber = "09999999999", Point = 7 }));
 
-            var rows = await app.Client().GetFromJsonAsync<PointDetailHistory[]>("api/PointDetailHistory");
+            var rows = await app.Client(Kg).GetFromJsonAsync<PointDetailHistory[]>("api/PointDetailHistory");
 
             Assert.Equal(new[] { 5.0, 7.0 }, rows.Select(r => r.Point));
         }
@@ -233,10 +233,12 @@ namespace KgAndPoint.Tests
             using var app = new TestApp();
 
             var missing = await app.Client().GetAsync("api/EditUserInfo/" + TestApp.Phone);
+            var missingOnAll = await app.Client().GetAsync("api/PointDetailHistory");
             var wrong = await app.Client(Kg, "token-x").GetAsync("api/PointDetailHistory/" + TestApp.Phone);
             var otherHeader = await app.Client(Kg).PostAsJsonAsync("api/BillExchange", new { phoneNumber = TestApp.Phone, simCardType = "MPT", amount = 1000 });
 
             Assert.Equal(HttpStatusCode.BadRequest, missing.StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, missingOnAll.StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, wrong.StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, otherHeader.StatusCode);
         }

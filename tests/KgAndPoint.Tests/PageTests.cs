@@ -14,8 +14,8 @@ namespace KgAndPoint.Tests
     {
         private static int Count(string html, string text) => Regex.Matches(html, Regex.Escape(text)).Count;
 
-        private static Task<string> PostEdit(HttpClient client, string id, string simtype, string pinCode) =>
-            TestApp.PostForm(client, "/PhoneBill_Edit?id=1", "/PhoneBill_Edit?id=" + id, new Dictionary<string, string>
+        private static Task<string> PostEdit(HttpClient client, string id, string simtype, string pinCode, string pageUrl = "/PhoneBill_Edit?id=1") =>
+            TestApp.PostForm(client, pageUrl, "/PhoneBill_Edit?id=" + id, new Dictionary<string, string>
             {
                 ["addPhoneBill.ID"] = id,
                 ["addPhoneBill.Simtype"] = simtype,
@@ -74,12 +74,19 @@ namespace KgAndPoint.Tests
         public async Task PagesAreClosedWhileSignedOut()
         {
             using var app = new TestApp();
+            SeedPins(app, 2, 1);
             var client = app.Client();
 
             foreach (var page in new[] { "/UserInfo", "/PointDetailHistory?phoneNumber=1", "/PhoneBill", "/PhoneBill_Edit?id=1" })
             {
                 Assert.Equal("/", (await client.GetAsync(page)).Headers.Location.OriginalString);
             }
+            foreach (var post in new[] { "/PhoneBill?id=2&handler=Delete", "/PhoneBill?handler=DeleteAll" })
+            {
+                Assert.Equal("/", (await TestApp.PostForm(client, "/", post, new Dictionary<string, string>())).Headers.Location.OriginalString);
+            }
+            await PostEdit(client, "2", "Mytel", "NEW-PIN", "/");
+            Assert.Equal(new[] { "PIN1", "PIN2" }, app.Read(db => db.PhoneBills.Select(p => p.PinCode).OrderBy(p => p).ToArray()));
         }
 
         [Fact]
