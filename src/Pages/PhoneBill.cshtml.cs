@@ -46,7 +46,7 @@ namespace KgAndPoint.Pages
 
                 Count = phoneBillList.Count;
                 phoneBillList = phoneBillList
-                    .OrderBy(d => d.ID).Skip(
+                    .OrderBy(d => d.ExpirationDate).ThenBy(d => d.ID).Skip(
                     (CurrentPage - 1) * PageSize)
                     .Take(PageSize).ToList();
 

@@ -74,7 +74,7 @@ namespace KgAndPoint.Pages
                 userInfoList = userInfoList.OrderByDescending(o => o.TotalPoints).ToList();
                 Count = userInfoList.Count;
                 userInfoList = userInfoList
-                    .OrderBy(d => d.PhoneNumber).Skip(
+                    .OrderByDescending(o => o.TotalPoints).ThenBy(d => d.PhoneNumber).Skip(
                     (CurrentPage - 1) * PageSize)
                     .Take(PageSize).ToList();
 

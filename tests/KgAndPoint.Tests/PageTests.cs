@@ -105,8 +105,8 @@ namespace KgAndPoint.Tests
             string second = await client.GetStringAsync("/UserInfo?CurrentPage=2");
 
             Assert.Equal(15, Count(first, "/PointDetailHistory?phoneNumber="));
-            Assert.Contains("<td>321</td>", second);
-            Assert.Contains("href=\"/PointDetailHistory?phoneNumber=" + TestApp.Phone + "\"", second);
+            Assert.Contains("<td>321</td>", first);
+            Assert.Contains("href=\"/PointDetailHistory?phoneNumber=" + TestApp.Phone + "\"", first);
             Assert.Contains("href=\"/UserInfo?CurrentPage=2\"", first);
         }
 
