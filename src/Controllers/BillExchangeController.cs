@@ -31,7 +31,7 @@ namespace KgAndPoint.Controllers
             PhoneBill phBill = new PhoneBill();
             NotiTable notiTab = new NotiTable();
             ExStatusMsg statusMsg = new ExStatusMsg();
-            string ttkn = _context.UserInfoes.Where(w => w.PhoneNumber == billExchange.PhoneNumber).FirstOrDefault().TokenNo;
+            string ttkn = _context.UserInfoes.Where(w => w.PhoneNumber == billExchange.PhoneNumber).FirstOrDefault()?.TokenNo;
 
             if (Request.Headers.ContainsKey(HEADER_KEY))
             {
@@ -61,7 +61,7 @@ namespace KgAndPoint.Controllers
                 kgAndPnt = _context.KilogramAndPoints.FirstOrDefault();
                 // Converts the balance into Kyats using the first rate row, e.g. 500 points at 10
                 // Kyats per 5 points gives 1000.
-                noOfPoint = (totPoints.TotalPoints * kgAndPnt.Kyats) / kgAndPnt.Points;
+                noOfPoint = ((totPoints?.TotalPoints ?? 0) * kgAndPnt.Kyats) / kgAndPnt.Points;
 
                 // Checked in Kyats, so the request fails when its amount is above the converted
                 // balance.

@@ -27,7 +27,7 @@ namespace KgAndPoint.Controllers
             // The token is read before the header is checked, and the user is looked up by phone
             // number.
             string tkn = _context.UserInfoes.Where(w => w.PhoneNumber == phoneNumber)
-                                            .FirstOrDefault().TokenNo;
+                                            .FirstOrDefault()?.TokenNo;
 
             // The header must be present and equal the stored token; a missing header is refused
             // the same way as a wrong one.
@@ -48,7 +48,7 @@ namespace KgAndPoint.Controllers
             UserInfo usrInfo = new UserInfo();            
             usrInfo = _context.UserInfoes.Where(w => w.PhoneNumber == phoneNumber)
                                          .FirstOrDefault();
-            // An unknown phone number returns an empty object, not an error.
+            // An unknown phone number has no token, so the check above already refuses it.
             if (usrInfo == null)
             {
                 return getUserInfo;
@@ -68,7 +68,7 @@ namespace KgAndPoint.Controllers
         public async Task<ActionResult<ExStatusMsg>> GetEditUserInfo(UserInformation userInfo)
         {
             string tkn = _context.UserInfoes.Where(w => w.PhoneNumber == userInfo.PhoneNumber)
-                                            .FirstOrDefault().TokenNo;
+                                            .FirstOrDefault()?.TokenNo;
 
             if (Request.Headers.ContainsKey(HEADER_KEY))
             {

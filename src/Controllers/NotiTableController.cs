@@ -69,7 +69,7 @@ namespace KgAndPoint.Controllers
             if (count1 > 0)
                 countPage++;
 
-            if (notiParam.CurrentPage > countPage)
+            if (notiParam.CurrentPage > countPage || notiParam.CurrentPage < 1)
             {
                 return notiRet;
             }
