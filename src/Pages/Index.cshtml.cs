@@ -48,7 +48,7 @@ namespace KgAndPoint.Pages
 
         public async Task<IActionResult> OnPostLogInAsync()
         {
-            string passwrd = Crypto.Hash(adminLogin.Password, "sha256");
+            string passwrd = Crypto.Hash(adminLogin.Password ?? "", "sha256");
             AdminInfo _adminInfo = new AdminInfo();
 
             try
@@ -80,6 +80,7 @@ namespace KgAndPoint.Pages
             catch (Exception e)
             {
                 Console.Write(e);
+                statusMsg = "Error";
             }
             return Page();
         }

@@ -47,14 +47,17 @@ namespace KgAndPoint.Tests
             using var app = new TestApp();
             await app.LoggedInClient();
 
-            var response = await TestApp.PostForm(app.Client(), "/", "/?handler=LogIn", new Dictionary<string, string>
+            foreach (var password in new[] { "wrong", "" })
             {
-                ["adminLogin.Id"] = "1",
-                ["adminLogin.Password"] = "wrong"
-            });
+                var response = await TestApp.PostForm(app.Client(), "/", "/?handler=LogIn", new Dictionary<string, string>
+                {
+                    ["adminLogin.Id"] = "1",
+                    ["adminLogin.Password"] = password
+                });
 
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Contains("<p>Error</p>", await response.Content.ReadAsStringAsync());
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                Assert.Contains("<p>Error</p>", await response.Content.ReadAsStringAsync());
+            }
         }
 
         [Fact]
