@@ -108,6 +108,7 @@ namespace KgAndPoint.Tests
             string second = await client.GetStringAsync("/UserInfo?CurrentPage=2");
 
             Assert.Equal(15, Count(first, "/PointDetailHistory?phoneNumber="));
+            Assert.Equal(2, Count(second, "/PointDetailHistory?phoneNumber="));
             Assert.Contains("<td>321</td>", first);
             Assert.Contains("href=\"/PointDetailHistory?phoneNumber=" + TestApp.Phone + "\"", first);
             Assert.Contains("href=\"/UserInfo?CurrentPage=2\"", first);
