@@ -65,7 +65,7 @@ namespace KgAndPoint.Controllers
         /// the body is stored as null.
         /// </summary>
         [HttpPost]
-        public async Task<ActionResult<ExStatusMsg>> GetEditUserInfo(UserInformation userInfo)
+        public async Task<ActionResult<ExStatusMsg>> PostEditUserInfo(UserInformation userInfo)
         {
             string tkn = _context.UserInfoes.Where(w => w.PhoneNumber == userInfo.PhoneNumber)
                                             .FirstOrDefault()?.TokenNo;
@@ -107,7 +107,7 @@ namespace KgAndPoint.Controllers
 
         [Route("ChangePhoneNumber")]
         [HttpPost]
-        public async Task<ActionResult<ExStatusMsg>> GetChangePhoneNumber(ChangePhoneNo chgPhNo)
+        public async Task<ActionResult<ExStatusMsg>> PostChangePhoneNumber(ChangePhoneNo chgPhNo)
         {
             PointExchange pntExc = new PointExchange();
             ExStatusMsg statusMsg = new ExStatusMsg();
