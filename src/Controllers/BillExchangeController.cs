@@ -31,12 +31,12 @@ namespace KgAndPoint.Controllers
             PhoneBill phBill = new PhoneBill();
             NotiTable notiTab = new NotiTable();
             ExStatusMsg statusMsg = new ExStatusMsg();
-            string ttkn = _context.UserInfoes.Where(w => w.PhoneNumber == billExchange.PhoneNumber).FirstOrDefault()?.TokenNo;
+            string tkn = _context.UserInfoes.Where(w => w.PhoneNumber == billExchange.PhoneNumber).FirstOrDefault()?.TokenNo;
 
             if (Request.Headers.ContainsKey(HEADER_KEY))
             {
                 var headerValue = Request.Headers.FirstOrDefault(x => x.Key == HEADER_KEY).Value.FirstOrDefault();
-                if (headerValue != ttkn)
+                if (headerValue != tkn)
                 {
                     return BadRequest();
                 }

@@ -218,16 +218,16 @@ namespace KgAndPoint.Controllers
 
         private void UpdateNotiTable(string oldPhone, string newPhone)
         {
-            List<NotiTable> notTab = new List<NotiTable>();
+            List<NotiTable> notiTabList = new List<NotiTable>();
             NotiTable notiUpd = new NotiTable();
 
             // Moves every notification for the number, whether read or deleted, not just the
             // unread ones.
-            notTab = _context.NotiTables.Where(w => w.PhoneNumber == oldPhone)
+            notiTabList = _context.NotiTables.Where(w => w.PhoneNumber == oldPhone)
                                         .AsNoTracking().ToList();
-            if (notTab.Count > 0)
+            if (notiTabList.Count > 0)
             {
-                foreach (var notiTab in notTab)
+                foreach (var notiTab in notiTabList)
                 {
                     notiUpd = _context.NotiTables.Where(w => w.Id == notiTab.Id)
                                                  .FirstOrDefault();

@@ -41,7 +41,7 @@ namespace KgAndPoint.Controllers
             }
 
             int countPage = 0;
-            int count1 = 0;
+            int remainder = 0;
 
             List<NotiMsgObject> notiMsgObj = new List<NotiMsgObject>();
             NotiReturn notiRet = new NotiReturn();
@@ -64,9 +64,9 @@ namespace KgAndPoint.Controllers
             }
 
             countPage = notiTabList.Count / 10;
-            count1 = notiTabList.Count % 10;
+            remainder = notiTabList.Count % 10;
 
-            if (count1 > 0)
+            if (remainder > 0)
                 countPage++;
 
             if (notiParam.CurrentPage > countPage || notiParam.CurrentPage < 1)
@@ -77,13 +77,13 @@ namespace KgAndPoint.Controllers
             notiRet.TotalRecords = notiTabList.Count;
             notiRet.TotalPageCount = countPage;
 
-            int count = notiParam.CurrentPage * 10;
+            int end = notiParam.CurrentPage * 10;
 
             NotiTable notiTable;
 
-            int x = count - 10;
+            int start = end - 10;
 
-            for (int i = x; i < count; i++)
+            for (int i = start; i < end; i++)
             {
                 if (notiTabList.Count <= i)
                     break;

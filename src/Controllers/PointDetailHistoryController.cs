@@ -142,18 +142,18 @@ namespace KgAndPoint.Controllers
             {
                 totPoint = new TotalPoint();
                 totPoint.PhoneNumber = phNo;
-                double ponit = kg * kgAndPoint.Points / kgAndPoint.Kilogram;
+                double point = kg * kgAndPoint.Points / kgAndPoint.Kilogram;
 
-                pntDetailHis.Point = ponit;
-                totPoint.TotalPoints = ponit;
+                pntDetailHis.Point = point;
+                totPoint.TotalPoints = point;
                 _context.TotalPoints.Add(totPoint);
                 await _context.SaveChangesAsync();
             }
             else
             {
-                double ponit = kg * kgAndPoint.Points / kgAndPoint.Kilogram;
-                pntDetailHis.Point = ponit;
-                totPoint.TotalPoints = totPoint.TotalPoints + ponit;
+                double point = kg * kgAndPoint.Points / kgAndPoint.Kilogram;
+                pntDetailHis.Point = point;
+                totPoint.TotalPoints = totPoint.TotalPoints + point;
                 _context.Attach(totPoint).State = EntityState.Modified;
                 await _context.SaveChangesAsync();
             }

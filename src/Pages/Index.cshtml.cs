@@ -49,26 +49,25 @@ namespace KgAndPoint.Pages
         public async Task<IActionResult> OnPostLogInAsync()
         {
             string passwrd = Crypto.Hash(adminLogin.Password ?? "", "sha256");
-            AdminInfo _adminInfo = new AdminInfo();
+            AdminInfo adminInfo = new AdminInfo();
 
             try
             {
                 if (ModelState.IsValid)
                 {
-                    _adminInfo = _context.AdminInfos.Where(w => w.Id == adminLogin.Id &&
+                    adminInfo = _context.AdminInfos.Where(w => w.Id == adminLogin.Id &&
                                                                 w.IsDelete != "Yes").FirstOrDefault();
 
-                    if (_adminInfo == null)
+                    if (adminInfo == null)
                     {
                         statusMsg = "Error";
                         return Page();
                     }
-                    var Login = _context.AdminLogins.Where(w => w.Id == adminLogin.Id && w.Password == passwrd)
+                    var login = _context.AdminLogins.Where(w => w.Id == adminLogin.Id && w.Password == passwrd)
                                                     .FirstOrDefault();
-                    if (Login != null)
+                    if (login != null)
                     {
-                        var user = Login;
-                        await SignInUser(user.Id.ToString(), isPersistent: false);
+                        await SignInUser(login.Id.ToString(), isPersistent: false);
                         return RedirectToPage("/UserInfo");
                     }
                     else

@@ -86,11 +86,11 @@ namespace KgAndPoint.Pages
                 return RedirectToPage("/Index");
             }
 
-            PhoneBill phonBill = await _context.PhoneBills.FindAsync(id);
+            PhoneBill phoneBill = await _context.PhoneBills.FindAsync(id);
 
-            if (phonBill != null)
+            if (phoneBill != null)
             {
-                _context.PhoneBills.Remove(phonBill);
+                _context.PhoneBills.Remove(phoneBill);
                 await _context.SaveChangesAsync();
             }
 

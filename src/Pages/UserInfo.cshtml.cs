@@ -45,7 +45,7 @@ namespace KgAndPoint.Pages
                                                .AsNoTracking()
                                                .ToListAsync();
 
-                List<TotalPoint> TotlPoint = await _context.TotalPoints
+                List<TotalPoint> totalPointList = await _context.TotalPoints
                                                            .AsNoTracking()
                                                            .ToListAsync();
 
@@ -63,7 +63,7 @@ namespace KgAndPoint.Pages
                 for (int i = 0; i < userInfoList.Count; i++)
                 {
                     string phNo = userInfoList[i].PhoneNumber.ToString();
-                    totalPoint = TotlPoint.Where(w => w.PhoneNumber == phNo).FirstOrDefault();
+                    totalPoint = totalPointList.Where(w => w.PhoneNumber == phNo).FirstOrDefault();
 
                     if (totalPoint != null)
                     {
