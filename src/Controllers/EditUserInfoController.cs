@@ -109,9 +109,7 @@ namespace KgAndPoint.Controllers
         [HttpPost]
         public async Task<ActionResult<ExStatusMsg>> PostChangePhoneNumber(ChangePhoneNo chgPhNo)
         {
-            PointExchange pntExc = new PointExchange();
             ExStatusMsg statusMsg = new ExStatusMsg();
-            UserInfoReturn usrInfoRt = new UserInfoReturn();
             UserInfo userInfo = new UserInfo();
 
             // The user is looked up first so a missing number gets a status message instead of a
@@ -141,10 +139,6 @@ namespace KgAndPoint.Controllers
                 return BadRequest();
             }
 
-            var status = _context.NotiTables.Where(u => u.PhoneNumber == chgPhNo.OldPhoneNo
-                                                        && u.IsRead != "Yes" 
-                                                        && u.IsDelete != "Yes")
-                                            .FirstOrDefault();
             // A new number already held by another user is refused before any table is changed.
             userInfo = _context.UserInfoes.Where(w => w.PhoneNumber == chgPhNo.NewPhoneNo).FirstOrDefault();
 

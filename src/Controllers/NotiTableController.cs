@@ -43,7 +43,6 @@ namespace KgAndPoint.Controllers
             int countPage = 0;
             int remainder = 0;
 
-            List<NotiMsgObject> notiMsgObj = new List<NotiMsgObject>();
             NotiReturn notiRet = new NotiReturn();
 
             List<NotiMsgObject> notiTableList = new List<NotiMsgObject>();

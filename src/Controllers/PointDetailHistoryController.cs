@@ -130,10 +130,8 @@ namespace KgAndPoint.Controllers
                 return pntExchange;
             }
 
-            string phNo = topUpPnt.PhoneNumber.ToString();
-
             TotalPoint totPoint = _context.TotalPoints
-                .Where(w => w.PhoneNumber == phNo)
+                .Where(w => w.PhoneNumber == topUpPnt.PhoneNumber)
                 .FirstOrDefault();
 
             kgAndPoint = _context.KilogramAndPoints.FirstOrDefault();
@@ -141,7 +139,7 @@ namespace KgAndPoint.Controllers
             if (totPoint == null)
             {
                 totPoint = new TotalPoint();
-                totPoint.PhoneNumber = phNo;
+                totPoint.PhoneNumber = topUpPnt.PhoneNumber;
                 double point = kg * kgAndPoint.Points / kgAndPoint.Kilogram;
 
                 pntDetailHis.Point = point;

@@ -40,11 +40,10 @@ namespace KgAndPoint.Pages
         {
             if (User.Identity.IsAuthenticated)
             {
-                List<PointDetailHistory> pointDetailHistoryQuery = await _context.PointDetailHistories
+                pointDetailHistoryList = await _context.PointDetailHistories
                                                                     .Where(P => P.PhoneNumber == phoneNumber)
                                                                     .AsNoTracking()
                                                                     .ToListAsync();
-                pointDetailHistoryList = pointDetailHistoryQuery;
                 Count = pointDetailHistoryList.Count;
                 pointDetailHistoryList = pointDetailHistoryList
                     .OrderBy(d => d.PhoneNumber).Skip(

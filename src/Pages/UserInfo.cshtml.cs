@@ -49,7 +49,7 @@ namespace KgAndPoint.Pages
                                                            .AsNoTracking()
                                                            .ToListAsync();
 
-                userInfoList = userInfoQuery.ToList().Select(s => new UserInfoDetail
+                userInfoList = userInfoQuery.Select(s => new UserInfoDetail
                 {
                     PhoneNumber = s.PhoneNumber,
                     Email = s.Email,
