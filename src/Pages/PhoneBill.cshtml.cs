@@ -41,7 +41,6 @@ namespace KgAndPoint.Pages
             {
                 phoneBillList = await _context.PhoneBills
                                               .AsNoTracking()
-                                              .OrderBy(s => s.ExpirationDate)
                                               .ToListAsync();
 
                 Count = phoneBillList.Count;

@@ -71,7 +71,6 @@ namespace KgAndPoint.Pages
                     }
                 }
 
-                userInfoList = userInfoList.OrderByDescending(o => o.TotalPoints).ToList();
                 Count = userInfoList.Count;
                 userInfoList = userInfoList
                     .OrderByDescending(o => o.TotalPoints).ThenBy(d => d.PhoneNumber).Skip(
